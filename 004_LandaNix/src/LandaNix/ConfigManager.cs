@@ -18,6 +18,7 @@ namespace LandaNix
         private const string _PasswordElementName = "Password";
         private const string _PasswordPlainElementName = "PasswordPlain";
         private const string _PrefixUrlElementName = "neturl";
+        private const string _PrefixUrlAuxiliariesElementName = "neturlAuxiliaries";
 
         private static readonly string _PrefixUrlDefault = "http://tool-api.service.example/";
         private static readonly string _PrefixUrlAuxiliary = "http://tool-api2.service.example/";
@@ -54,6 +55,15 @@ namespace LandaNix
 
         private static void Init(KeyValueConfigurationCollection settings)
         {
+            KeyValueConfigurationElement element = settings[_PrefixUrlAuxiliariesElementName];
+            if (element != null && !string.IsNullOrWhiteSpace(element.Value))
+            {
+                _PrefixUrlAuxiliaries.Clear();
+                foreach (string url in element.Value.Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    _PrefixUrlAuxiliaries.Add(url.Trim());
+                }
+            }
         }
 
         private static void _FileWatcher_Changed(object sender, FileSystemEventArgs e)
@@ -67,7 +77,7 @@ namespace LandaNix
             try
             {
                 ExeConfigurationFileMap map = new ExeConfigurationFileMap();
-                map.ExeConfigFilename = AppDomain.CurrentDomain.BaseDirectory + _ConfigFileName;
+                map.ExeConfigFilename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _ConfigFileName);
                 Configuration configuration = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
                 KeyValueConfigurationCollection settings = configuration.AppSettings.Settings;
 
@@ -191,7 +201,7 @@ namespace LandaNix
             try
             {
                 ExeConfigurationFileMap map = new ExeConfigurationFileMap();
-                map.ExeConfigFilename = AppDomain.CurrentDomain.BaseDirectory + _ConfigFileName;
+                map.ExeConfigFilename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _ConfigFileName);
                 Configuration configuration = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
                 KeyValueConfigurationCollection settings = configuration.AppSettings.Settings;
 
