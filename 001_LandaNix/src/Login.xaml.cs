@@ -117,8 +117,8 @@ namespace LandaNix
 			Title = SysParam.ProductName + " - 登录";
 			var comboBoxItemList = new TpSelectItemModel[]
 			{
-				new TpSelectItemModel { Id = 0, Name = "优站官方", Icon = "/Launcher;component/Images/icon_tool.png", IconWidth = 20, IconHeight = 20 },
-				new TpSelectItemModel { Id = 1, Name = "八方资源网", Icon = "/Launcher;component/Images/icon_b2b168.png", IconWidth = 34, IconHeight = 20 }
+				new TpSelectItemModel { Id = 0, Name = "优站官方", Icon = "/LandaNix;component/Images/icon_tool.png", IconWidth = 20, IconHeight = 20 },
+				new TpSelectItemModel { Id = 1, Name = "八方资源网", Icon = "/LandaNix;component/Images/icon_b2b168.png", IconWidth = 34, IconHeight = 20 }
 			}.ToList();
 			// ItemsSource is set before SelectedItem below so the items returned by Find can be
 			// selected.

@@ -248,7 +248,7 @@ namespace LandaNix
         /// Launcher.Dispatcher at Send priority with BeginInvoke, so it runs asynchronously and the
         /// request method returns its model before the restart happens.
         /// </summary>
-        static void CheckNewVersion(int code)
+        internal static void CheckNewVersion(int code)
         {
             if (code == -1)
             {
@@ -267,7 +267,7 @@ namespace LandaNix
         /// Code 1000 is handed to ReportNotFindUser the same way, with the reply's message captured
         /// in the queued delegate.
         /// </summary>
-        static void CheckUser(int code, string msg)
+        internal static void CheckUser(int code, string msg)
         {
             if (code == 1000)
             {

@@ -21,6 +21,8 @@ namespace LandaNix
 
         public const int BaseScore = 300;
 
+        public static int MaxKeywordCountKeywords { get; set; } = 1000;
+
         public static List<string> AreaList;
         public static List<string> LongTailList;
         public static List<string> InterrogativeList;

@@ -1,4 +1,3 @@
-using Launcher;
 using LandaNix.Model;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using LandaNix.Seo;
-using LandaNix.SystemTool;
 
 namespace LandaNix.Keywords {
 /// <summary>

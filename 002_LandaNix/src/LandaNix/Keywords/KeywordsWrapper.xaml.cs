@@ -7,6 +7,8 @@ namespace LandaNix.Keywords
         public KeywordsWrapper()
         {
             InitializeComponent();
+            GroupContainerWrapper.AddButton("关键词组合", () => ThirdLevelMenuButtonDialog.ShowDialog("关键词组合", new KeywordGenerator(), SizeToContent.Manual));
+            GroupContainerWrapper.AddButton("标题组合", () => ThirdLevelMenuButtonDialog.ShowDialog("标题组合", new TitleGenerator(), SizeToContent.Manual));
         }
 
         private void BtnKeywordsTemplate_Click(object sender, RoutedEventArgs e)

@@ -135,7 +135,7 @@ namespace LandaNix.Seo
 
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
-            BaiduIndex content = new BaiduIndex();
+            Keywords.KeywordFilter content = new Keywords.KeywordFilter();
             content.SaveCompleteCallback = r =>
             {
                 ThirdLevelMenuButtonDialog.Close(content, r);

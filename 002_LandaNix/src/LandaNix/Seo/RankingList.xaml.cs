@@ -387,7 +387,7 @@ namespace LandaNix.Seo
                     //此时的parameter是用于查看快照的url
                     if(!string.IsNullOrEmpty(url)&&url.StartsWith("http"))
                     {
-                        Util.StartBrowser(url);
+                        Login.StartBrowser(url);
                     }
                 }
             }
@@ -406,7 +406,7 @@ namespace LandaNix.Seo
                     //此时的parameter是用于查看搜索结果页的url
                     if (!string.IsNullOrEmpty(url) && url.StartsWith("http"))
                     {
-                        Util.StartBrowser(url);
+                        Login.StartBrowser(url);
                     }
                 }
             }

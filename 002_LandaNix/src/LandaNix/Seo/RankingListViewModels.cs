@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using LandaNix.Model;
 using LandaNix.Seo;
-using LandaNix.Token;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;

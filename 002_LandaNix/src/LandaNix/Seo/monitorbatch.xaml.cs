@@ -1,8 +1,5 @@
-using NotificationDialog;
 using Newtonsoft.Json;
-using LandaNix.Helper;
 using LandaNix.Model;
-using Seal.Model;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,15 +12,7 @@ using System.Windows.Documents;
 using System.Windows.Resources;
 using Xceed.Wpf.Toolkit;
 using Xceed.Wpf.Toolkit.Core;
-using Xceed.Wpf.Toolkit.Core.Converters;
-using Xceed.Wpf.Toolkit.Core.Input;
-using Xceed.Wpf.Toolkit.Core.Media;
 using Xceed.Wpf.Toolkit.Core.Utilities;
-using Xceed.Wpf.Toolkit.Panels;
-using Xceed.Wpf.Toolkit.Primitives;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using static LandaNix.seo.monitor;
 
 namespace LandaNix.Seo
 {

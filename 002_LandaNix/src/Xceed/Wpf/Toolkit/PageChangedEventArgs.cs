@@ -1,0 +1,8 @@
+using System;
+
+namespace Xceed.Wpf.Toolkit
+{
+    public class PageChangedEventArgs : EventArgs
+    {
+    }
+}
