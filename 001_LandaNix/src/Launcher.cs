@@ -256,7 +256,7 @@ namespace LandaNix
             }
         }
 
-        public static Task<string> SendMessageToUpdateServiceAsync(string message)
+        public static Task SendMessageToUpdateServiceAsync(string message)
         {
             return Task.Factory.StartNew(() =>
             {
@@ -269,13 +269,11 @@ namespace LandaNix
                         var messageBytes = Encoding.UTF8.GetBytes(message);
                         pipe.Write(messageBytes, 0, messageBytes.Length);
                         Logger.Log("Send Message [" + message + "] to " + UpdateServicePipeName + " Succeed.", true);
-                        return "";
                     }
                 }
                 catch (Exception e)
                 {
                     Logger.Log("Send Message [" + message + "] to " + UpdateServicePipeName + " Failed. Exception: " + e.Message, true);
-                    return "";
                 }
             }, CancellationToken.None, TaskCreationOptions.None, CustomTaskScheduler.Current);
         }
