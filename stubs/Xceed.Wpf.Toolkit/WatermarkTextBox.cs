@@ -1,6 +1,7 @@
 // Stand-in for Extended.Wpf.Toolkit's WatermarkTextBox: a TextBox that shows its Watermark while empty.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
 
@@ -11,7 +12,22 @@ namespace Xceed.Wpf.Toolkit
     public class WatermarkTextBox : TextBox
     {
         public static readonly DependencyProperty WatermarkProperty = DependencyProperty.Register(
-            "Watermark", typeof(object), typeof(WatermarkTextBox), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+            "Watermark", typeof(object), typeof(WatermarkTextBox), new PropertyMetadata(null, (d, e) => ((WatermarkTextBox)d).UpdateWatermark()));
+
+        private WatermarkAdorner _adorner;
+
+        public WatermarkTextBox()
+        {
+            Loaded += (sender, e) =>
+            {
+                AdornerLayer layer = AdornerLayer.GetAdornerLayer(this);
+                if (layer != null && _adorner == null)
+                {
+                    _adorner = new WatermarkAdorner(this);
+                    layer.Add(_adorner);
+                }
+            };
+        }
 
         public object Watermark
         {
@@ -22,17 +38,34 @@ namespace Xceed.Wpf.Toolkit
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
             base.OnTextChanged(e);
-            InvalidateVisual();
+            UpdateWatermark();
         }
 
-        protected override void OnRender(DrawingContext drawingContext)
+        private void UpdateWatermark()
         {
-            base.OnRender(drawingContext);
-            if (string.IsNullOrEmpty(Text) && Watermark != null)
+            _adorner?.InvalidateVisual();
+        }
+
+        private sealed class WatermarkAdorner : Adorner
+        {
+            private readonly WatermarkTextBox _textBox;
+
+            public WatermarkAdorner(WatermarkTextBox textBox) : base(textBox)
             {
-                var text = new FormattedText(Watermark.ToString(), System.Globalization.CultureInfo.CurrentUICulture, FlowDirection,
-                    new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), FontSize, Brushes.Gray, VisualTreeHelper.GetDpi(this).PixelsPerDip);
-                drawingContext.DrawText(text, new Point(Padding.Left + BorderThickness.Left + 3, Padding.Top + BorderThickness.Top + 1));
+                _textBox = textBox;
+                IsHitTestVisible = false;
+            }
+
+            protected override void OnRender(DrawingContext drawingContext)
+            {
+                if (!string.IsNullOrEmpty(_textBox.Text) || _textBox.Watermark == null)
+                {
+                    return;
+                }
+                var text = new FormattedText(_textBox.Watermark.ToString(), System.Globalization.CultureInfo.CurrentUICulture, _textBox.FlowDirection,
+                    new Typeface(_textBox.FontFamily, _textBox.FontStyle, _textBox.FontWeight, _textBox.FontStretch), _textBox.FontSize, Brushes.Gray,
+                    VisualTreeHelper.GetDpi(this).PixelsPerDip);
+                drawingContext.DrawText(text, new Point(_textBox.Padding.Left + _textBox.BorderThickness.Left + 3, _textBox.Padding.Top + _textBox.BorderThickness.Top + 1));
             }
         }
     }
