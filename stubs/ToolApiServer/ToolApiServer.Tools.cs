@@ -74,7 +74,6 @@ public partial class ToolApiServer
         var keywords = Strings(request.Body, "KeywordList");
         var urls = Strings(request.Body, "UrlList");
         var seList = (request.Body.GetValue("SeList", StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray()).Select(p => (int)p).ToList();
-        int position = (int?)request.Body.GetValue("SearchPosition", StringComparison.OrdinalIgnoreCase) ?? 0;
         bool isBatch = (bool?)request.Body.GetValue("IsBatch", StringComparison.OrdinalIgnoreCase) ?? false;
         if (keywords.Count == 0 || urls.Count == 0)
         {
@@ -100,7 +99,7 @@ public partial class ToolApiServer
                         skip++;
                         continue;
                     }
-                    _monitors.Add(new MonitorRecord { Id = _monitors.Count + 1, TaskId = taskId, Keyword = pair.Keyword, Url = pair.Url, SeType = se, SearchPosition = position, CreateTime = DateTime.Now });
+                    _monitors.Add(new MonitorRecord { Id = _monitors.Count + 1, TaskId = taskId, Keyword = pair.Keyword, Url = pair.Url, SeType = se, CreateTime = DateTime.Now });
                     success++;
                 }
             }
@@ -125,9 +124,10 @@ public partial class ToolApiServer
         rows = task.Where(m => (seType == 0 || m.SeType == seType)
                 && (keyword.Length == 0 || m.Keyword.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0)
                 && position == 0).ToList();
-        var page = rows.Skip((int)Math.Min(int.MaxValue, (long)(pageIndex - 1) * pageSize)).Take(pageSize).Select(m => new
+        int skip = (int)Math.Min(int.MaxValue, (long)(pageIndex - 1) * pageSize);
+        var page = rows.Skip(skip).Take(pageSize).Select((m, i) => new
         {
-            Index = rows.IndexOf(m) + 1,
+            Index = skip + i + 1,
             Id = m.Id,
             Keyword = m.Keyword,
             SeType = m.SeType,
@@ -163,7 +163,6 @@ public partial class ToolApiServer
         public string Keyword;
         public string Url;
         public int SeType;
-        public int SearchPosition;
         public DateTime CreateTime;
     }
 }
