@@ -18,7 +18,6 @@ namespace LandaNix
         public static bool CheckMobile(string text, bool allowEmpty, out string message)
         {
             message = "";
-            text = text?.Trim();
             if (string.IsNullOrEmpty(text))
             {
                 if (allowEmpty)

@@ -27,6 +27,7 @@ namespace LandaNix
         private static System.Windows.Forms.NotifyIcon _NotifyIcon;
         private static Timer _ReportTimer;
         private static ImageSource _IconImageSource;
+        private static bool _IsShuttingDown;
 
         public static int MainThreadId;
 
@@ -94,13 +95,23 @@ namespace LandaNix
             ShowMainWindow();
         }
 
+        /// <summary>
+        /// While the sign-in window is in the tray, the main window becomes the current window
+        /// hidden, and the tray's double click opens it.
+        /// </summary>
         private static void ShowMainWindow()
         {
+            bool inTray = LoginWindow.Visibility == Visibility.Hidden;
             LoginWindow.Visibility = Visibility.Hidden;
             Application.Current.MainWindow = MainWindow;
+            CurrentWindow = MainWindow;
+            if (inTray)
+            {
+                MainWindow.Visibility = Visibility.Hidden;
+                return;
+            }
             MainWindow.Show();
             MainWindow.Activate();
-            CurrentWindow = MainWindow;
         }
 
         /// <summary>
@@ -142,18 +153,31 @@ namespace LandaNix
         /// </summary>
         public static void Hide(bool showTip)
         {
+            if (_IsShuttingDown)
+            {
+                return;
+            }
             if (CurrentWindow != null)
             {
                 CurrentWindow.Visibility = Visibility.Hidden;
             }
             if (_NotifyIcon == null)
             {
+                var logoutItem = new System.Windows.Forms.MenuItem("注销", (s, e) =>
+                {
+                    ServiceLogin.Logout();
+                    if (CurrentWindow == MainWindow)
+                    {
+                        LogoutCallback();
+                    }
+                });
                 _NotifyIcon = new System.Windows.Forms.NotifyIcon
                 {
                     Icon = IconUtil.GetIcon(),
                     Text = SysParam.ProductName,
-                    ContextMenu = new System.Windows.Forms.ContextMenu(new[] { new System.Windows.Forms.MenuItem("退出", (s, e) => Shutdown()) })
+                    ContextMenu = new System.Windows.Forms.ContextMenu(new[] { logoutItem, new System.Windows.Forms.MenuItem("退出", (s, e) => Shutdown()) })
                 };
+                _NotifyIcon.ContextMenu.Popup += (s, e) => logoutItem.Enabled = CurrentWindow == MainWindow;
                 _NotifyIcon.DoubleClick += (s, e) =>
                 {
                     if (CurrentWindow != null)
@@ -175,6 +199,10 @@ namespace LandaNix
         /// </summary>
         public static void Restart(bool runAsAdministrator = false)
         {
+            if (_IsShuttingDown)
+            {
+                return;
+            }
             RunOnMainThread(() =>
             {
                 var arguments = new List<string>();
@@ -208,6 +236,7 @@ namespace LandaNix
 
         public static void Shutdown()
         {
+            _IsShuttingDown = true;
             RunOnMainThread(() =>
             {
                 Logger.Log("Shutdown.", true);

@@ -8,7 +8,6 @@ public partial class ToolApiServer
     private const int NotLoggedInCode = 1000;
     private readonly Dictionary<string, string> _users = new Dictionary<string, string>();
     private readonly Dictionary<string, string> _smsCodes = new Dictionary<string, string>();
-    private readonly Dictionary<string, DateTime> _smsSentTimes = new Dictionary<string, DateTime>();
     private readonly HashSet<string> _tokens = new HashSet<string>();
     private readonly Random _random = new Random();
 
@@ -69,14 +68,8 @@ public partial class ToolApiServer
             {
                 return Error(2, userMustExist ? "该手机号码未注册！" : "该手机号码已注册！");
             }
-            DateTime sentTime;
-            if (_smsSentTimes.TryGetValue(purpose + mobile, out sentTime) && DateTime.Now - sentTime < TimeSpan.FromSeconds(60))
-            {
-                return Error(3, "验证码发送过于频繁，请稍后再试！");
-            }
             string code = _random.Next(100000, 1000000).ToString();
             _smsCodes[purpose + mobile] = code;
-            _smsSentTimes[purpose + mobile] = DateTime.Now;
             Console.WriteLine("[SMS] " + mobile + " " + purpose + " code: " + code);
         }
         return Ok(null);

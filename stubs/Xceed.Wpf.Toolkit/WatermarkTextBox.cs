@@ -65,7 +65,8 @@ namespace Xceed.Wpf.Toolkit
                 var text = new FormattedText(_textBox.Watermark.ToString(), System.Globalization.CultureInfo.CurrentUICulture, _textBox.FlowDirection,
                     new Typeface(_textBox.FontFamily, _textBox.FontStyle, _textBox.FontWeight, _textBox.FontStretch), _textBox.FontSize, Brushes.Gray,
                     VisualTreeHelper.GetDpi(this).PixelsPerDip);
-                drawingContext.DrawText(text, new Point(_textBox.Padding.Left + _textBox.BorderThickness.Left + 3, _textBox.Padding.Top + _textBox.BorderThickness.Top + 1));
+                var host = (FrameworkElement)_textBox.Template.FindName("PART_ContentHost", _textBox);
+                drawingContext.DrawText(text, host.TranslatePoint(new Point(_textBox.Padding.Left + 3, _textBox.Padding.Top + 1), _textBox));
             }
         }
     }

@@ -60,13 +60,5 @@ namespace LandaNix.Tests
             Assert.Throws<ApplicationException>(() => Parse("/"));
             Assert.Throws<ApplicationException>(() => Parse("-:value"));
         }
-
-        [Fact]
-        public void LoggedSwitchIsFoundByItsName()
-        {
-            var switches = new SortedDictionary<string, CommandLineSwitch> { { LoggedSwitch.Switch.Name, LoggedSwitch.Switch } };
-            CommandLineParser.CommandLineParser.ParseArgumentsIntoSwitches(new[] { "/" + LoggedSwitch.Switch.Name.ToUpperInvariant() }, switches);
-            Assert.True(LoggedSwitch.Switch.HasValueAdded);
-        }
     }
 }

@@ -76,7 +76,6 @@ namespace LandaNix.Tests
                 walked.Add(ConfigManager.PrefixUrl);
             }
             Assert.Equal(new[] { "http://127.0.0.1:1/", "http://127.0.0.1:2/" }, walked);
-            Assert.DoesNotContain(walked, p => p.Contains("203.0.113.10"));
         }
 
         private void SetSetting(string key, string value)

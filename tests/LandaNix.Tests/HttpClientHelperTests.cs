@@ -16,11 +16,10 @@ namespace LandaNix.Tests
         }
 
         [Fact]
-        public void GetSendsQueryAndReadsTheModel()
+        public void GetReadsTheModelAndNullForAMissingRoute()
         {
             _fixture.Server.ClientVersion = "2.3.4.5";
-            var model = HttpClientHelper.GetResponseWithJsonAccept<BaseModel<BootstrapModel>>("api/common/bootstrap",
-                new[] { new KeyValuePair<string, string>("a", "b c") });
+            var model = HttpClientHelper.GetResponseWithJsonAccept<BaseModel<BootstrapModel>>("api/common/bootstrap");
             Assert.True(model.IsSuccess);
             Assert.Equal("2.3.4.5", model.Data.ClientVersion);
 

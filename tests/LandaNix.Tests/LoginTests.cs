@@ -16,7 +16,7 @@ namespace LandaNix.Tests
         [InlineData("", false, "请输入手机号码！")]
         [InlineData("1380000000", false, "请输入正确的手机号码！")]
         [InlineData("23800000000", false, "请输入正确的手机号码！")]
-        [InlineData(" 13800000000 ", true, "")]
+        [InlineData(" 13800000000", false, "请输入正确的手机号码！")]
         public void CheckMobile(string text, bool valid, string message)
         {
             string actual;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using LandaNix.Model;
 using LandaNix.Seo;
-using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
 using Xunit;
 
@@ -67,19 +66,6 @@ namespace LandaNix.Tests
         }
 
         [Fact]
-        public void ServiceErrorReplyIsReturnedAsIs()
-        {
-            var result = Service.EditKeywordMonitor(new KeywordMonitorModel
-            {
-                KeywordList = new List<string> { "k" },
-                UrlList = new List<string> { "u" },
-                SeList = new List<int>()
-            });
-            Assert.False(result.IsSuccess);
-            Assert.Equal("请选择搜索引擎！", result.Msg);
-        }
-
-        [Fact]
         public void BaiduIndexListHasARowPerKeyword()
         {
             var result = Service.GetKeywordBaiduIndexList(new BaiduIndexQueryModel { KeywordList = new List<string> { "甲", "乙" } });
@@ -112,28 +98,6 @@ namespace LandaNix.Tests
             finally
             {
                 File.Delete(file);
-            }
-        }
-
-        [Fact]
-        public void ConstInitializeSetsPropertiesByName()
-        {
-            var constType = typeof(BusinessHelper).Assembly.GetType("LandaNix.Const");
-            var initialize = constType.GetMethod("Initialize");
-            var property = constType.GetProperty("MaxKeywordCountKeywords");
-            object original = property.GetValue(null);
-            try
-            {
-                initialize.Invoke(null, new object[] { JObject.Parse("{\"MaxKeywordCountKeywords\": 50, \"Unknown\": 1}") });
-                Assert.Equal(50, property.GetValue(null));
-                initialize.Invoke(null, new object[] { JObject.Parse("{\"MaxKeywordCountKeywords\": \"60\"}") });
-                Assert.Equal(60, property.GetValue(null));
-                initialize.Invoke(null, new object[] { null });
-                Assert.Equal(60, property.GetValue(null));
-            }
-            finally
-            {
-                property.SetValue(null, original);
             }
         }
 

@@ -24,14 +24,6 @@ namespace LandaNix.Controls
                 _watermark.Visibility = _passwordBox.Password.Length == 0 ? Visibility.Visible : Visibility.Collapsed;
                 PasswordChanged?.Invoke(this, e);
             };
-            GotFocus += (sender, e) =>
-            {
-                if (e.OriginalSource == this)
-                {
-                    _passwordBox.Focus();
-                }
-            };
-            Focusable = true;
         }
 
         public event RoutedEventHandler PasswordChanged;
@@ -50,7 +42,6 @@ namespace LandaNix.Controls
 
         public void SetSelection(int start, int length)
         {
-            _passwordBox.Focus();
             _SelectMethod?.Invoke(_passwordBox, new object[] { start, length });
         }
     }
