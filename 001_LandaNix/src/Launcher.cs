@@ -166,7 +166,7 @@ namespace LandaNix
                 var logoutItem = new System.Windows.Forms.MenuItem("注销", (s, e) =>
                 {
                     ServiceLogin.Logout();
-                    if (CurrentWindow == MainWindow)
+                    if (!_IsShuttingDown && CurrentWindow == MainWindow)
                     {
                         LogoutCallback();
                     }
