@@ -8,6 +8,7 @@ namespace LandaNix
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Windows;
     using System.Windows.Media.Animation;
 
@@ -19,6 +20,14 @@ namespace LandaNix
         {
             AnimationClock clock = (AnimationClock)sender;
             ActiveAnimationInfo animationInfo = this._activeAnimations[clock];
+
+            // A later animation on the same element and property has replaced this clock, so the
+            // property is left to it.
+            if (this._activeAnimations.Any(p => p.Key != clock && p.Value.element == animationInfo.element && p.Value.dp == animationInfo.dp))
+            {
+                this._activeAnimations.Remove(clock);
+                return;
+            }
 
             // The current animation is finished, copy the animated value to the element.
             Object currentValue = animationInfo.element.GetValue(animationInfo.dp);

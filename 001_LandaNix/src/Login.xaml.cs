@@ -845,7 +845,7 @@ namespace LandaNix
 					ShowMessage("注册成功！", "", true);
 					TxtUserName.Text = userName;
 					TxtPassword.Password = password;
-					_mode = Login.LoginWindowMode.Login;
+					SetLoginMode(Login.LoginWindowMode.Login);
 					BtnLogin_Click(null, null);
 					return;
 				}

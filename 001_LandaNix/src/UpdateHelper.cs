@@ -213,7 +213,7 @@ namespace LandaNix
                     }
 
                     // Up to 20 tries, 500 ms apart, with Launcher.KillUpdate called after each
-                    // failure.
+                    // failure; when all fail, the download is deleted and the update aborts.
                     int retryCount = 20;
                     while (retryCount > 0)
                     {
@@ -236,6 +236,10 @@ namespace LandaNix
 
                     Logger.Log("Delete Update Cache File. fileName: " + updateTempFile, true);
                     File.Delete(updateTempFile);
+                    if (retryCount <= 0)
+                    {
+                        throw new Exception("更新文件 " + item.Name + " 替换失败！");
+                    }
                 }
                 else
                 {

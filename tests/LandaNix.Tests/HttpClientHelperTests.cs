@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Net;
 using LandaNix.Model;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -25,6 +26,9 @@ namespace LandaNix.Tests
 
             Assert.Contains("\"Code\":0", HttpClientHelper.GetResponse("api/common/bootstrap"));
             Assert.Null(HttpClientHelper.GetResponseWithJsonAccept<BaseModel<JObject>>("api/none"));
+
+            // The helper offers TLS 1.2, which servers that refuse older versions need, and never SSL 3.0.
+            Assert.Equal(SecurityProtocolType.Tls12, ServicePointManager.SecurityProtocol & (SecurityProtocolType.Tls12 | SecurityProtocolType.Ssl3));
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace LandaNix
         {
             WebRequest.DefaultWebProxy = null; //global setting for default proxy to null
             ServicePointManager.DefaultConnectionLimit = 1024;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
         }
 
         public static string DeviceId { get; set; }
@@ -271,8 +271,9 @@ namespace LandaNix
             {
                 rs = Request("POST", url, content, tag, contentType, timeout);
             }
-            catch
+            catch (Exception e)
             {
+                Logger.Log(string.Format("HttpRequest Exception: {0}", e), true);
                 return rt;
             }
 

@@ -213,7 +213,7 @@ namespace UpdateTask
         {
             const string pipeClientName = "LandaNix-883719F0-1560-475C-8093-49FA22FF0096";
             using (
-                var pipeUpdateClient = new NamedPipeClientStream("127.0.0.1", pipeClientName,
+                var pipeUpdateClient = new NamedPipeClientStream(".", pipeClientName,
                     PipeDirection.InOut, PipeOptions.WriteThrough | PipeOptions.Asynchronous))
             {
                 try
@@ -276,7 +276,7 @@ namespace UpdateTask
             try
             {
                 using (
-                    var sw = new System.IO.StreamWriter("UpdateTask-B00B46CF-C857-487B-B2C1-FA517FE0E6C2_Exception.log", true)
+                    var sw = new System.IO.StreamWriter(System.IO.Path.Combine(_BaseDirectory, "UpdateTask-B00B46CF-C857-487B-B2C1-FA517FE0E6C2_Exception.log"), true)
                     )
                 {
                     sw.WriteLine(DateTime.Now.ToString("[yyyy-MM-dd HH:mm:ss.fff] ") + "UnhandledException.");

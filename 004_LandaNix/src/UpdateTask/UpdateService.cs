@@ -181,6 +181,16 @@ namespace UpdateTask
                     if ((string.Equals(resultData.Name, "UpdateLive.exe", StringComparison.OrdinalIgnoreCase)) || string.Equals(Path.GetFileNameWithoutExtension(resultData.Name), "UpdateLive.Launcher", StringComparison.OrdinalIgnoreCase))
                     {
                         Logger.Log("It's Update. Name: " + resultData.Name, true);
+                        var updateMd5 = LauncherUtil.GetFileMd5(destFile);
+                        Logger.Log("Update File: " + destFile + " Md5: " + updateMd5, true);
+                        if (!string.Equals(resultData.Md5, updateMd5, StringComparison.OrdinalIgnoreCase))
+                        {
+                            Logger.Log("item.Md5 != md5", true);
+                            File.Delete(destFile);
+                            updateResult = UpdateResult.Failed;
+                            Logger.Log(string.Format("End Update. result: {0}", updateResult), true);
+                            return updateResult;
+                        }
                         var retryCount = 20;
                         while (retryCount > 0)
                         {
@@ -200,6 +210,12 @@ namespace UpdateTask
                         }
                         Logger.Log("Delete Update Cache File. fileName: " + destFile, true);
                         File.Delete(destFile);
+                        if (retryCount == 0)
+                        {
+                            updateResult = UpdateResult.Failed;
+                            Logger.Log(string.Format("End Update. result: {0} retryCount: {1}", updateResult, retryCount), true);
+                            return updateResult;
+                        }
                     }
                     else
                     {

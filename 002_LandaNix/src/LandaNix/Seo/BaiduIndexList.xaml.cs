@@ -256,6 +256,7 @@ namespace LandaNix.Seo
                     if (keywordList.Count == 0)
                     {
                         ThirdLevelMenuButtonDialog.ShowMessage(this, "关键词为空！", false);
+                        return;
                     }
                     RefreshList(keywordList);
                 }

@@ -20,13 +20,12 @@ namespace Xceed.Wpf.Toolkit
             get { return colorPicker.SelectedColor; }
         }
         /// <summary>
-        /// Closes without setting DialogResult, so ShowDialog returns false even though a colour
-        /// was chosen.
+        /// Enter accepts the chosen colour as the OK button does.
         /// </summary>
         private void Window_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter)
-                this.Close();
+                this.DialogResult = true;
         }
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {

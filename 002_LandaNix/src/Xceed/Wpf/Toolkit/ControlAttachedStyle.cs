@@ -11,7 +11,7 @@ namespace Xceed.Wpf.Toolkit
     {
         private static void OnCornerRadiusChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ControlAttachedStyle.SetCornerRadius(d, (CornerRadius)e.NewValue);
+            d.SetCurrentValue(ControlAttachedStyle.CornerRadiusProperty, (CornerRadius)e.NewValue);
         }
         public static void SetCornerRadius(DependencyObject dependencyObject, CornerRadius value)
         {
@@ -23,7 +23,7 @@ namespace Xceed.Wpf.Toolkit
         }
         /// <summary>
         /// With no value set, every corner is 0 (default CornerRadius); on a change, the callback
-        /// passes the new value back through SetCornerRadius.
+        /// writes the new value back as the current value, which keeps its style or trigger source.
         /// </summary>
         public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.RegisterAttached("CornerRadius", typeof(CornerRadius), typeof(ControlAttachedStyle), new PropertyMetadata(default(CornerRadius), OnCornerRadiusChanged));
     }

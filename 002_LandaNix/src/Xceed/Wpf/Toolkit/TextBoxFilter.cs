@@ -15,9 +15,15 @@ namespace Xceed.Wpf.Toolkit
             TextBox txtBox = d as TextBox;
             if (txtBox != null)
             {
-                // The local is never read afterwards; the handler stays reachable through the
-                // TextChanged subscription its constructor makes.
+                // The box's earlier handler stops filtering, and the new one is kept on the box so
+                // that the next change can stop it in turn.
+                TextBoxFilterHandler oldHandler = txtBox.GetValue(TextBoxFilter.HandlerProperty) as TextBoxFilterHandler;
+                if (oldHandler != null)
+                {
+                    oldHandler.Detach();
+                }
                 TextBoxFilterHandler handler = new TextBoxFilterHandler(txtBox, (FilterMode)e.NewValue);
+                txtBox.SetValue(TextBoxFilter.HandlerProperty, handler);
             }
         }
         public static void SetFilter(DependencyObject dependencyObject, FilterMode mode)
@@ -33,5 +39,6 @@ namespace Xceed.Wpf.Toolkit
         /// only on a change, so a box left at that default gets no handler.
         /// </summary>
         public static readonly DependencyProperty FilterProperty = DependencyProperty.RegisterAttached("Filter", typeof(FilterMode), typeof(TextBoxFilter), new PropertyMetadata(new PropertyChangedCallback(OnFilterPropertyChanged)));
+        private static readonly DependencyProperty HandlerProperty = DependencyProperty.RegisterAttached("Handler", typeof(TextBoxFilterHandler), typeof(TextBoxFilter));
     }
 }

@@ -13,14 +13,18 @@ namespace Xceed.Wpf.Toolkit
     internal class TextBoxFilterHandler
     {
         /// <summary>
-        /// The mode is fixed here; the subscription is never removed, so the handler lives as long
-        /// as the text box.
+        /// The mode is fixed here; the subscription lasts until Detach, called when the box's
+        /// Filter changes again.
         /// </summary>
         public TextBoxFilterHandler(TextBox textBox, FilterMode mode)
         {
             this._textBox = textBox;
             this._mode = mode;
             this._textBox.TextChanged += new TextChangedEventHandler(this._textBox_TextChanged);
+        }
+        public void Detach()
+        {
+            this._textBox.TextChanged -= new TextChangedEventHandler(this._textBox_TextChanged);
         }
         private void _textBox_TextChanged(object sender, TextChangedEventArgs e)
         {

@@ -1,6 +1,6 @@
 /*
- * Adds an IsEscCloseEnabled attached property for windows: when it changes to true on a Window, a
- * shared static PreviewKeyDown handler is attached that closes that window on Escape.
+ * Adds an IsEscCloseEnabled attached property for windows: while it is true on a Window, a shared
+ * static PreviewKeyDown handler is attached that closes that window on Escape.
  */
 using System.Windows;
 using System.Windows.Input;
@@ -11,7 +11,7 @@ namespace Xceed.Wpf.Toolkit
     {
         private static void OnIsEscCloseEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // Only a change to true subscribes, and nothing here unsubscribes; the handler is
+            // A change to true subscribes and a change to false unsubscribes; the handler is
             // static, so one method serves every window and finds its window through sender.
             if ((bool)e.NewValue)
             {
@@ -19,6 +19,14 @@ namespace Xceed.Wpf.Toolkit
                 if (win != null)
                 {
                     win.PreviewKeyDown += Window_PreviewKeyDown;
+                }
+            }
+            else
+            {
+                Window win = d as Window;
+                if (win != null)
+                {
+                    win.PreviewKeyDown -= Window_PreviewKeyDown;
                 }
             }
         }
