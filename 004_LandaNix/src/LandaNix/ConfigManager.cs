@@ -12,7 +12,7 @@ namespace LandaNix
         private const string _ConfigFileName = "LandaNix.exe.config";
         private const string _AutoLoginElementName = "AutoLogin";
         private const string _RestartTimeElementName = "RestartTime";
-        private const string _DubugElementName = "Debug";
+        private const string _DebugElementName = "Debug";
         private const string _TpElementName = "Tp";
         private const string _UserNameElementName = "UserName";
         private const string _PasswordElementName = "Password";
@@ -112,7 +112,7 @@ namespace LandaNix
                     RestartTime = restartTime;
                 }
 
-                element = settings[_DubugElementName];
+                element = settings[_DebugElementName];
                 bool debug;
                 if (element != null && !string.IsNullOrWhiteSpace(element.Value) && bool.TryParse(element.Value, out debug))
                 {

@@ -75,9 +75,9 @@ namespace UpdateTask
             Logger.Log("================================================", true);
 
             var now = DateTime.Now;
-            var topt = now.Date.AddDays(1).AddMinutes(10) - now;
-            Logger.Log(string.Format("Change Restart timer. offset: {0}", topt), true);
-            _restartTimer.Change((int)topt.TotalMilliseconds, -1);
+            var restartDelay = now.Date.AddDays(1).AddMinutes(10) - now;
+            Logger.Log(string.Format("Change Restart timer. offset: {0}", restartDelay), true);
+            _restartTimer.Change((int)restartDelay.TotalMilliseconds, -1);
             UpdateTaskVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             try
             {
@@ -118,10 +118,10 @@ namespace UpdateTask
                                     var sendMessageBytes = Encoding.UTF8.GetBytes(taskUpdateKey);
                                     pipe.Write(sendMessageBytes, 0, sendMessageBytes.Length);
                                 }
-                                catch (Exception p)
+                                catch (Exception e)
                                 {
                                     Logger.Log("send taskUpdateKey failed.", true);
-                                    Logger.LogException(p);
+                                    Logger.LogException(e);
                                 }
                             }
                         }
@@ -258,11 +258,11 @@ namespace UpdateTask
                         process.Kill();
                         Logger.Log("End Kill import_pyd Process.", true);
                     }
-                    catch (Exception e2)
+                    catch (Exception e)
                     {
-                        Logger.Log("Kill import_pyd Process Failed. Exception: " + e2.Message,
+                        Logger.Log("Kill import_pyd Process Failed. Exception: " + e.Message,
                             true);
-                       msg= e2.Message;
+                       msg= e.Message;
                         return false;
                     }
                 }

@@ -35,8 +35,8 @@ namespace UpdateTask
 
         public void StartUpdate()
         {
-            var newValue = Interlocked.CompareExchange(ref _checkingUpdate, 1, 0);
-            if (newValue != 0)
+            var originalValue = Interlocked.CompareExchange(ref _checkingUpdate, 1, 0);
+            if (originalValue != 0)
             {
                 return;
             }
@@ -72,9 +72,9 @@ namespace UpdateTask
                     Logger.Log(string.Format("系统版本 {0} 过低", osVersion), true);
                     return;
                 }
-                var runningProcess = Process.GetProcessesByName("import_pyd");
+                var runningProcesses = Process.GetProcessesByName("import_pyd");
                 var clientRunningProcess = new List<Process>();
-                foreach (var process in runningProcess)
+                foreach (var process in runningProcesses)
                 {
                     if (LauncherUtil.CheckModule(process))
                     {
@@ -131,7 +131,7 @@ namespace UpdateTask
             }
 
             var getUpdateResult = HttpClientHelper.GetWithAutoSwitchPrefix<BaseModel<AssemblyInfo[]>>(
-                    string.Format("api/common/getupdateassemblies"));
+                    "api/common/getupdateassemblies");
             if (getUpdateResult != null && getUpdateResult.IsSuccess)
             {
                 var data = getUpdateResult.Data;
@@ -164,7 +164,7 @@ namespace UpdateTask
                 foreach (var resultData in updateList)
                 {
                     var destFile = Path.Combine(updateCacheDirectory, resultData.Name);
-                    var destFile2 = Path.Combine(baseDirectory, resultData.Name);
+                    var finalDestFile = Path.Combine(baseDirectory, resultData.Name);
                     if (!Directory.Exists(updateCacheDirectory))
                     {
                         Logger.Log("Begin Directory.CreateDirectory. updateCacheDirectory: " + updateCacheDirectory, true);
@@ -196,8 +196,8 @@ namespace UpdateTask
                         {
                             try
                             {
-                                Logger.Log("File.Copy. source: " + destFile + " dest: " + destFile2, true);
-                                File.Copy(destFile, destFile2, true);
+                                Logger.Log("File.Copy. source: " + destFile + " dest: " + finalDestFile, true);
+                                File.Copy(destFile, finalDestFile, true);
                                 break;
                             }
                             catch (Exception ex)
@@ -347,7 +347,7 @@ namespace UpdateTask
         {
             _taskUpdateKey = "";
             var bootstrapResult = HttpClientHelper.GetWithAutoSwitchPrefix<BaseModel<BootstrapModel>>(
-                string.Format("api/common/bootstrap"));
+                "api/common/bootstrap");
             if (bootstrapResult != null && bootstrapResult.IsSuccess)
             {
                 result = UpdateResult.ClientVersionLocking;
@@ -355,11 +355,11 @@ namespace UpdateTask
                 _taskUpdateKey = bootstrapModel.UpdateTaskKey;
                 if (bootstrapModel.ClientAutoStart)
                 {
-                    var clientVersion = bootstrapModel.UpdateTaskVersion;
-                    if (!string.IsNullOrEmpty(clientVersion))
+                    var updateTaskVersion = bootstrapModel.UpdateTaskVersion;
+                    if (!string.IsNullOrEmpty(updateTaskVersion))
                     {
-                        var taskVersion = new Version(clientVersion);
-                        Logger.Log("ClientVersionFromServer: " + clientVersion, true);
+                        var taskVersion = new Version(updateTaskVersion);
+                        Logger.Log("ClientVersionFromServer: " + updateTaskVersion, true);
                         if (Launcher.UpdateTaskVersion <= taskVersion)
                         {
                             Launcher.RegisterAutoStart();
@@ -412,15 +412,15 @@ namespace UpdateTask
                     Logger.Log("End Directory.Delete.", true);
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                Logger.Log("Directory.Delete. Exception: " + ex2.Message, true);
+                Logger.Log("Directory.Delete. Exception: " + ex.Message, true);
             }
         }
 
         public static bool KillUpdateProcess()
         {
-            Logger.Log(string.Format("Begin KillUpdateProcess."), true);
+            Logger.Log("Begin KillUpdateProcess.", true);
             var updateLiveProcesses = Process.GetProcessesByName("UpdateLive");
             foreach (var process in updateLiveProcesses)
             {
@@ -428,15 +428,15 @@ namespace UpdateTask
                 {
                     try
                     {
-                        Logger.Log(string.Format("Begin Kill UpdateLive Process."), true);
+                        Logger.Log("Begin Kill UpdateLive Process.", true);
                         process.Kill();
-                        Logger.Log(string.Format("End Kill UpdateLive Process."), true);
+                        Logger.Log("End Kill UpdateLive Process.", true);
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        var ex = "Kill UpdateLive Process Failed. Exception: " + ex2.Message;
-                        Report.ReportExceptionAsync(ex);
-                        Logger.Log(ex, true);
+                        var message = "Kill UpdateLive Process Failed. Exception: " + ex.Message;
+                        Report.ReportExceptionAsync(message);
+                        Logger.Log(message, true);
                         return false;
                     }
                 }
