@@ -87,14 +87,14 @@ namespace LandaNix
             // Each property is frozen at its current value before its clock is stopped; the
             // dictionary is cleared only after the loop, since removing keys while enumerating
             // them is not allowed.
-            foreach (var c in this._activeAnimations.Keys)
+            foreach (var clock in this._activeAnimations.Keys)
             {
-                ActiveAnimationInfo animationInfo = this._activeAnimations[c];
+                ActiveAnimationInfo animationInfo = this._activeAnimations[clock];
                 Object currentValue = animationInfo.element.GetValue(animationInfo.dp);
                 animationInfo.element.BeginAnimation(animationInfo.dp, null);
                 animationInfo.element.SetValue(animationInfo.dp, currentValue);
                 animationInfo.element.ApplyAnimationClock(animationInfo.dp, null);
-                c.Controller.Stop();
+                clock.Controller.Stop();
             }
 
             this._activeAnimations.Clear();

@@ -20,7 +20,7 @@ namespace LandaNix {
 
 		// 加载图标的尺寸
 		private int _loadingWidth = 100;
-		private int _LoadingHeight = 100;
+		private int _loadingHeight = 100;
 
 		/// <summary>
 		/// 初始化等待控件,并设置动画定时器
@@ -130,10 +130,10 @@ namespace LandaNix {
 		public int LoadingHeight {
 			set {
 				this.ViewBoxLoading.Height = value;
-				this._LoadingHeight = value;
+				this._loadingHeight = value;
 			}
 			get {
-				return this._LoadingHeight;
+				return this._loadingHeight;
 			}
 		}
 		#endregion

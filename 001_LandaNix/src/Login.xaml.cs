@@ -267,17 +267,17 @@ namespace LandaNix
 
 		private void Hyperlink_ForgotPassword_Click(object sender, RoutedEventArgs e)
 		{
-			SetLoginMode(Login.LoginWindowMode.ForgotPassword);
+			SetLoginMode(LoginWindowMode.ForgotPassword);
 		}
 
 		private void Hyperlink_RegisterBackToLogin_Click(object sender, RoutedEventArgs e)
 		{
-			SetLoginMode(Login.LoginWindowMode.Login);
+			SetLoginMode(LoginWindowMode.Login);
 		}
 
 		private void Hyperlink_Register_Click(object sender, RoutedEventArgs e)
 		{
-			SetLoginMode(Login.LoginWindowMode.Register);
+			SetLoginMode(LoginWindowMode.Register);
 		}
 		private void Hyperlink_SendCodeRegister_Click(object sender, RoutedEventArgs e)
 		{
@@ -285,11 +285,11 @@ namespace LandaNix
 			if(!_isRegisterRequestCodeSended)
 			{
 				string userName = TxtRegisterUserName.Text;
-				string text2;
-				// CheckMobile returns false and puts the message to show in text2.
-				if(!BusinessHelperLogin.CheckMobile(userName, false, out text2))
+				string message;
+				// CheckMobile returns false and puts the message to show in its out argument.
+				if(!BusinessHelperLogin.CheckMobile(userName, false, out message))
 				{
-					ShowMessage(text2, "", false);
+					ShowMessage(message, "", false);
 				}
 				else
 				{
@@ -344,10 +344,10 @@ namespace LandaNix
 			if(!_isForgotPasswordRequestCodeSended)
 			{
 				string userName = TxtForgotPasswordUserName.Text;
-				string text2;
-				if(!BusinessHelperLogin.CheckMobile(userName, false, out text2))
+				string message;
+				if(!BusinessHelperLogin.CheckMobile(userName, false, out message))
 				{
-					ShowMessage(text2, "", false);
+					ShowMessage(message, "", false);
 				}
 				else
 				{
@@ -446,7 +446,7 @@ namespace LandaNix
 								// Set before each password assignment so
 								// TxtPassword_PasswordChanged ignores it.
 								_preventPasswordChanged = true;
-								TxtPassword.Password = new string((char)65535, _PasswordAutoSetCharCount);
+								TxtPassword.Password = new string(char.MaxValue, _PasswordAutoSetCharCount);
 								TxtPassword.SetSelection(_PasswordAutoSetCharCount, 1);
 								return;
 							}
@@ -481,7 +481,7 @@ namespace LandaNix
 					// -1 and the box is cleared.
 					for(int i = 0; i < s.Length; i++)
 					{
-						if(s[i] != 65535)
+						if(s[i] != char.MaxValue)
 						{
 							if(index == -1)
 								index = i;
@@ -599,10 +599,10 @@ namespace LandaNix
 			}
 			Logger.Log("Start Bootstrap.", true);
 			// If bootstrap fails, the method returns before the update service is started.
-			BaseModel<LandaNix.Model.BootstrapModel> baseModel = ServiceLogin.Bootstrap();
+			BaseModel<BootstrapModel> baseModel = ServiceLogin.Bootstrap();
 			if(baseModel.IsSuccess)
 			{
-				LandaNix.Model.BootstrapModel data = baseModel.Data;
+				BootstrapModel data = baseModel.Data;
 				string clientVersion = data.ClientVersion;
 				if(!string.IsNullOrEmpty(clientVersion))
 				{
@@ -681,16 +681,7 @@ namespace LandaNix
 			// the current window is hidden.
 			Logger.Log(string.Format("Launcher.CurrentWindow?.Visibility: {0}", Launcher.CurrentWindow?.Visibility), true);
 			Window currentWindow = Launcher.CurrentWindow;
-			bool result;
-			if(currentWindow == null)
-			{
-				result = false;
-			}
-			else
-			{
-				result = (currentWindow.Visibility == Visibility.Hidden);
-			}
-			return result;
+			return currentWindow != null && currentWindow.Visibility == Visibility.Hidden;
 		}
 
 		public static void StartBrowser(string url)
@@ -707,9 +698,9 @@ namespace LandaNix
 				{
 					Process.Start("IExplore.exe", url);
 				}
-				catch(Exception ex2)
+				catch(Exception ex)
 				{
-					string exceptionDetails = Logger.GetExceptionDetails(ex2);
+					string exceptionDetails = Logger.GetExceptionDetails(ex);
 					Logger.Log(exceptionDetails, true);
 					Report.ReportExceptionAsync(exceptionDetails);
 				}
@@ -722,7 +713,7 @@ namespace LandaNix
 			int tp = (ComboBoxLoginTP.SelectedItem as TpSelectItemModel)?.Id ?? 0;
 			string userName = TxtUserName.Text;
 			string password = TxtPassword.Password;
-			string text = "";
+			string message = "";
 			bool isLandaNix;
 			var item = ComboBoxLoginTP.SelectedItem as TpSelectItemModel;
 			// The Id 0 provider signs in by mobile number, so only it asks for a phone number and
@@ -738,9 +729,9 @@ namespace LandaNix
 				ShowMessage("请输入用户名！", "", false);
 				return;
 			}
-			else if(isLandaNix && !BusinessHelperLogin.CheckMobile(userName, false, out text))
+			else if(isLandaNix && !BusinessHelperLogin.CheckMobile(userName, false, out message))
 			{
-				ShowMessage(text, "", false);
+				ShowMessage(message, "", false);
 				return;
 			}
 			else
@@ -751,9 +742,9 @@ namespace LandaNix
 				{
 					password = _savedPassword;
 				}
-				else if(!BusinessHelperLogin.CheckPassword(password, false, false, out text))
+				else if(!BusinessHelperLogin.CheckPassword(password, false, false, out message))
 				{
-					ShowMessage(text, "", false);
+					ShowMessage(message, "", false);
 					return;
 				}
 				// Launcher.HasLogout is reset to 0 with a volatile write before the request is
@@ -807,13 +798,13 @@ namespace LandaNix
 			string password = TxtRegisterPassword.Password;
 			string checkCode = TxtRegisterCode.Text;
 			string invitationCode = TxtInvitationCode.Text;
-			string text = "";
+			string message = "";
 			// Checks run in order: mobile number, non-blank code, password (CheckPassword's second
 			// argument is true here, unlike login), then the policy box. The first failure shows
 			// its message and stops.
-			if(!BusinessHelperLogin.CheckMobile(userName, false, out text))
+			if(!BusinessHelperLogin.CheckMobile(userName, false, out message))
 			{
-				ShowMessage(text, "", false);
+				ShowMessage(message, "", false);
 				return;
 			}
 			if(string.IsNullOrWhiteSpace(checkCode))
@@ -821,9 +812,9 @@ namespace LandaNix
 				ShowMessage("请输入验证码！", "", false);
 				return;
 			}
-			if(!BusinessHelperLogin.CheckPassword(password, true, false, out text))
+			if(!BusinessHelperLogin.CheckPassword(password, true, false, out message))
 			{
-				ShowMessage(text, "", false);
+				ShowMessage(message, "", false);
 				return;
 			}
 			// Only an explicit false blocks; a null value passes.
@@ -845,7 +836,7 @@ namespace LandaNix
 					ShowMessage("注册成功！", "", true);
 					TxtUserName.Text = userName;
 					TxtPassword.Password = password;
-					SetLoginMode(Login.LoginWindowMode.Login);
+					SetLoginMode(LoginWindowMode.Login);
 					BtnLogin_Click(null, null);
 					return;
 				}
@@ -858,12 +849,12 @@ namespace LandaNix
 			string userName = TxtForgotPasswordUserName.Text;
 			string password = TxtForgotPasswordPassword.Password;
 			string checkCode = TxtForgotPasswordCode.Text;
-			string text = "";
+			string message = "";
 			// Same checks as registration without the policy box. On success, the login panel is
 			// shown with empty fields.
-			if(!BusinessHelperLogin.CheckMobile(userName, false, out text))
+			if(!BusinessHelperLogin.CheckMobile(userName, false, out message))
 			{
-				ShowMessage(text, "", false);
+				ShowMessage(message, "", false);
 				return;
 			}
 			if(string.IsNullOrWhiteSpace(checkCode))
@@ -871,9 +862,9 @@ namespace LandaNix
 				ShowMessage("请输入验证码！", "", false);
 				return;
 			}
-			if(!BusinessHelperLogin.CheckPassword(password, true, false, out text))
+			if(!BusinessHelperLogin.CheckPassword(password, true, false, out message))
 			{
-				ShowMessage(text, "", false);
+				ShowMessage(message, "", false);
 				return;
 			}
 			LoadingMask.Visibility = Visibility.Visible;
@@ -885,7 +876,7 @@ namespace LandaNix
 				{
 					_isForgotPasswordRequestCodeSended = false;
 					ShowMessage("密码重置成功！", "", true);
-					SetLoginMode(Login.LoginWindowMode.Login);
+					SetLoginMode(LoginWindowMode.Login);
 					TxtUserName.Text = "";
 					TxtPassword.Password = "";
 					return;
@@ -897,7 +888,7 @@ namespace LandaNix
 
 		private void Hyperlink_ForgotPasswordBackToLogin_Click(object sender, RoutedEventArgs e)
 		{
-			SetLoginMode(Login.LoginWindowMode.Login);
+			SetLoginMode(LoginWindowMode.Login);
 		}
 
 		private void ComboBoxLoginTP_SelectionChanged(object sender, SelectionChangedEventArgs e)

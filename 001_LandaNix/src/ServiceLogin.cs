@@ -47,7 +47,7 @@ namespace LandaNix
 
         /// <summary>
         /// Posts the three values as JSON properties with the 40000 timeout of the two-argument
-        /// PostJson overload; the result's Code and Msg carry the service's verdict.
+        /// PostJson overload (HttpClientHelper.DefaultTimeout); the result's Code and Msg carry the service's verdict.
         /// </summary>
         public static BaseModel<object> Login(int tp, string userName, string password)
         {
@@ -139,13 +139,10 @@ namespace LandaNix
             string url,
             IEnumerable<KeyValuePair<string, string>> data = null)
         {
-            BaseModel<T> model = HttpClientHelper.GetResponseWithJsonAccept<BaseModel<T>>(url, data, 0);
-            BaseModel<T> baseModel;
+            BaseModel<T> baseModel = HttpClientHelper.GetResponseWithJsonAccept<BaseModel<T>>(url, data, 0);
 
-            if (model != null)
+            if (baseModel != null)
             {
-                baseModel = model;
-
                 CheckNewVersion(baseModel.Code);
 
                 CheckUser(baseModel.Code, baseModel.Msg);
@@ -167,17 +164,14 @@ namespace LandaNix
             IEnumerable<KeyValuePair<string, string>> data
         ) where T : class, new()
         {
-            BaseModel<T> model = HttpClientHelper.PostResponseWithJsonAccept<BaseModel<T>>(
+            BaseModel<T> baseModel = HttpClientHelper.PostResponseWithJsonAccept<BaseModel<T>>(
                 url,
                 data,
                 ""
             );
 
-            BaseModel<T> baseModel;
-            if (model != null)
+            if (baseModel != null)
             {
-                baseModel = model;
-
                 CheckNewVersion(baseModel.Code);
 
                 CheckUser(baseModel.Code, baseModel.Msg);
@@ -202,13 +196,13 @@ namespace LandaNix
             return PostJson<T>(
                 url,
                 data,
-                40000
+                HttpClientHelper.DefaultTimeout
             );
         }
 
         /// <summary>
         /// The timeout goes straight to HttpClientHelper; the two-argument overload fixes it at
-        /// 40000.
+        /// HttpClientHelper.DefaultTimeout.
         /// </summary>
         static BaseModel<T> PostJson<T>(
             string url,
@@ -216,17 +210,14 @@ namespace LandaNix
             int timeout
         ) where T : class, new()
         {
-            BaseModel<T> model = HttpClientHelper.PostJsonWithJsonAccept<BaseModel<T>>(
+            BaseModel<T> baseModel = HttpClientHelper.PostJsonWithJsonAccept<BaseModel<T>>(
                 url,
                 data,
                 timeout
             );
 
-            BaseModel<T> baseModel;
-            if (model != null)
+            if (baseModel != null)
             {
-                baseModel = model;
-
                 CheckNewVersion(baseModel.Code);
 
                 CheckUser(baseModel.Code, baseModel.Msg);
@@ -294,9 +285,7 @@ namespace LandaNix
             // nothing here resets the flag.
             if (Interlocked.CompareExchange(ref Launcher.HasLogout, 1, 0) == 0)
             {
-                string reason = "";
-
-                Launcher.ShowMessage(msg, reason);
+                Launcher.ShowMessage(msg, "");
 
                 // The sign-out callback runs only when the main window exists and is visible; the
                 // null-conditional makes a missing window count as not visible.

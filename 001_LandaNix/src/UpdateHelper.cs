@@ -123,18 +123,18 @@ namespace LandaNix
             // file, the same-named .dll in the base folder is deleted, e.g. Foo.data removes
             // Foo.dll. Names whose base is Launcher are never touched, and a failed delete is
             // reported and logged but does not stop the update.
-            foreach (AssemblyInfo ainfo in updateAssemblies)
+            foreach (AssemblyInfo item in updateAssemblies)
             {
-                if (string.Equals(Path.GetFileNameWithoutExtension(ainfo.Name), "Launcher", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(Path.GetFileNameWithoutExtension(item.Name), "Launcher", StringComparison.OrdinalIgnoreCase))
                 {
-                    Logger.Log("Skip " + ainfo.Name + ".", true);
+                    Logger.Log("Skip " + item.Name + ".", true);
 
                     continue;
                 }
 
-                if (ainfo.Name.EndsWith(".data", StringComparison.OrdinalIgnoreCase))
+                if (item.Name.EndsWith(".data", StringComparison.OrdinalIgnoreCase))
                 {
-                    string dllFileName = Path.GetFileNameWithoutExtension(ainfo.Name) + ".dll";
+                    string dllFileName = Path.GetFileNameWithoutExtension(item.Name) + ".dll";
                     try
                     {
                         string fileToDelete = Path.Combine(baseDirectory, dllFileName);
@@ -369,25 +369,25 @@ namespace LandaNix
                     // starting it.
                     string updateExe = Path.Combine(baseDirectory, "UpdateLive.exe");
 
-                    List<string> arguList = new List<string>();
+                    List<string> arguments = new List<string>();
 
-                    arguList.Add("/" + UpdatedSwitch.Switch.Name); // "/Updated"
+                    arguments.Add("/" + UpdatedSwitch.Switch.Name);
 
                     if (Launcher.CurrentWindow != null && Launcher.CurrentWindow.Visibility == Visibility.Hidden)
                     {
-                        arguList.Add("/" + RestartedSwitch.Switch.Name); // "/Restarted"
+                        arguments.Add("/" + RestartedSwitch.Switch.Name);
                     }
 
                     if (LoggedSwitch.Switch.HasValueAdded || ConfigManager.Debug)
                     {
-                        arguList.Add("/" + LoggedSwitch.Switch.Name); // "/Logged"
+                        arguments.Add("/" + LoggedSwitch.Switch.Name);
                     }
-                    arguList.Add("/" + UpdateDataSwitch.Switch.Name + ":" + string.Join("|", updateDataList)); // "/UpdateData:" +
-                    arguList.Add("/" + UpdateCacheDirSwitch.Switch.Name + ":UpdateCacheClient"); // "/UpdateCacheDir:" +
+                    arguments.Add("/" + UpdateDataSwitch.Switch.Name + ":" + string.Join("|", updateDataList));
+                    arguments.Add("/" + UpdateCacheDirSwitch.Switch.Name + ":UpdateCacheClient");
 
 
-                    System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
-                    startInfo.Arguments = string.Join(" ", arguList);
+                    ProcessStartInfo startInfo = new ProcessStartInfo();
+                    startInfo.Arguments = string.Join(" ", arguments);
                     startInfo.FileName = updateExe;
 
                     var reportInfo = "StartUpdate. Arguments: " + startInfo.Arguments;
