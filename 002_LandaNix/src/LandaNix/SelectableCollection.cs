@@ -47,7 +47,6 @@ namespace LandaNix
             var isSelectedAllPropName = _isSelectedAllProperties[index];
             var itemPropInfo = GetPropInfo(hostBase.GetGenericArguments()[0], itemPropName);
             var isSelectedAllFieldInfo = GetFieldInfo(host, isSelectedAllFieldName);
-            var isSelectedAllPropInfo = GetPropInfo(host, isSelectedAllPropName);
 
             var isSelectedAll = (bool?)isSelectedAllFieldInfo.GetValue(this);
             if (isSelectedAll == true)
@@ -91,13 +90,12 @@ namespace LandaNix
             var isSelectedAllPropName = _isSelectedAllProperties[index];
             var itemPropInfo = GetPropInfo(hostBase.GetGenericArguments()[0], itemPropName);
             var isSelectedAllFieldInfo = GetFieldInfo(host, isSelectedAllFieldName);
-            var isSelectedAllPropInfo = GetPropInfo(host, isSelectedAllPropName);
 
             bool hasTrue = false;
             bool hasFalse = false;
-            foreach (T tool in this.Items)
+            foreach (T item in this.Items)
             {
-                if ((bool)itemPropInfo.GetValue(tool, null))
+                if ((bool)itemPropInfo.GetValue(item, null))
                 {
                     hasTrue = true;
                 }

@@ -31,13 +31,13 @@ public partial class KeywordGenerator : ScrollViewer {
 	}
 
 	void Selector_Click(object sender, RoutedEventArgs e) {
-		var flag = true;
+		var isChecked = true;
 
 		if (_selectorList.Any(p => p.IsChecked != true)) {
-			flag = false;
+			isChecked = false;
 		}
 
-		CheckBoxSelectAll.IsChecked = flag;
+		CheckBoxSelectAll.IsChecked = isChecked;
 	}
 
 	public void Closing(CancelEventArgs e) {
@@ -194,23 +194,23 @@ public partial class KeywordGenerator : ScrollViewer {
 	}
 
 	void CheckBoxSelectAll_Click(object sender, RoutedEventArgs e) {
-		var flag = CheckBoxSelectAll.IsChecked == true;
+		var isChecked = CheckBoxSelectAll.IsChecked == true;
 
 		foreach (var selector in _selectorList) {
-			selector.IsChecked = flag;
+			selector.IsChecked = isChecked;
 		}
 	}
 
 	void BtnSelectArea_Click(object sender, RoutedEventArgs e) {
-		var slector = new RegionSelector(_selectedRegions);
+		var selector = new RegionSelector(_selectedRegions);
 
-		var result = ThirdLevelMenuButtonDialog.ShowDialog("", slector, new Thickness(20, 20, 20, 10), true,
+		var result = ThirdLevelMenuButtonDialog.ShowDialog("", selector, new Thickness(20, 20, 20, 10), true,
 			SizeToContent.Manual, 1050, 650, null);
 
 		if (result == true) {
-			_selectedRegions = slector.SelectedList;
+			_selectedRegions = selector.SelectedList;
 
-			var selectedList = slector.SelectedRegions;
+			var selectedList = selector.SelectedRegions;
 
 			if (selectedList.Count > 0) {
 				ConcatResult(TxtArea, selectedList);
@@ -307,7 +307,7 @@ public partial class KeywordGenerator : ScrollViewer {
 	}
 
 	void BtnFillPrefix_Click(object sender, RoutedEventArgs e) {
-		var nomarlPrefixList = BusinessHelper.GetKeywordList(@"专业的
+		var normalPrefixList = BusinessHelper.GetKeywordList(@"专业的
 正规的
 靠谱的
 放心的
@@ -340,11 +340,11 @@ public partial class KeywordGenerator : ScrollViewer {
 耐用的
 好用的");
 
-		ConcatResult(TxtPrefix, nomarlPrefixList);
+		ConcatResult(TxtPrefix, normalPrefixList);
 	}
 
 	void BtnFillSuffix_Click(object sender, RoutedEventArgs e) {
-		var nomarlSuffixList = BusinessHelper.GetKeywordList(@"厂家
+		var normalSuffixList = BusinessHelper.GetKeywordList(@"厂家
 价格
 批发
 电话
@@ -354,7 +354,7 @@ public partial class KeywordGenerator : ScrollViewer {
 定制
 品牌");
 
-		ConcatResult(TxtSuffix, nomarlSuffixList);
+		ConcatResult(TxtSuffix, normalSuffixList);
 	}
 }
 }

@@ -105,17 +105,17 @@ namespace LandaNix.Seo
                         _timerEnabled = false;
                         for (int i = 0; i < newTotalCount; i++)
                         {
-                            var old = page[i];
-                            var index = _viewModel.Records[i];
-                            index.Index = old.Index;
-                            index.Id = old.Id;
-                            index.Keyword = old.Keyword;
-                            index.PcAndMobileIndex = old.PcAndMobileIndex;
-                            index.PcIndex = old.PcIndex;
-                            index.MobileIndex = old.MobileIndex;
-                            index.PcAndMobileIndexDesc = old.PcAndMobileIndex?.ToString() ?? "--";
-                            index.PcIndexDesc = old.PcIndex?.ToString() ?? "--";
-                            index.MobileIndexDesc = old.MobileIndex?.ToString() ?? "--";
+                            var row = page[i];
+                            var record = _viewModel.Records[i];
+                            record.Index = row.Index;
+                            record.Id = row.Id;
+                            record.Keyword = row.Keyword;
+                            record.PcAndMobileIndex = row.PcAndMobileIndex;
+                            record.PcIndex = row.PcIndex;
+                            record.MobileIndex = row.MobileIndex;
+                            record.PcAndMobileIndexDesc = row.PcAndMobileIndex?.ToString() ?? "--";
+                            record.PcIndexDesc = row.PcIndex?.ToString() ?? "--";
+                            record.MobileIndexDesc = row.MobileIndex?.ToString() ?? "--";
                         }
                         if (showLoading)
                         {

@@ -28,10 +28,10 @@ namespace LandaNix.Seo
             this._keyword = keyword;
             this._closeCallback = closeCallback;
             this.TxtKeywords.Text = keyword;
-            this.IsEnabledChanged += KeywordsPresenter_IsEnabledChanged;
+            this.IsEnabledChanged += KeywordPresenter_IsEnabledChanged;
         }
 
-        private void KeywordsPresenter_IsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void KeywordPresenter_IsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if(this.IsEnabled)
             {

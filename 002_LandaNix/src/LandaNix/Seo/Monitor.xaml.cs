@@ -175,13 +175,13 @@ namespace LandaNix.Seo
         private void BtnAddKeywords_Click(object sender, RoutedEventArgs e)
         {
             var defaultKeywordList = this.GetKeywordList();
-            var viewModel = new KeywordsAddByCategory("", this.GetKeywordList()) { MaxKeywordsCount = Const.MaxKeywordCountKeywords, MaxGeneratedKeywordsCount = Const.MaxKeywordCountKeywords };
-            foreach (var item in viewModel.GenerationRulesWrapper.Children.OfType<CheckBox>().ToList())
+            var content = new KeywordsAddByCategory("", this.GetKeywordList()) { MaxKeywordsCount = Const.MaxKeywordCountKeywords, MaxGeneratedKeywordsCount = Const.MaxKeywordCountKeywords };
+            foreach (var item in content.GenerationRulesWrapper.Children.OfType<CheckBox>().ToList())
             {
                 if (item.Content is string)
                     item.Content = ((string)item.Content).Replace("产品名称", "主关键词");
             }
-            var dialogContext = viewModel.ViewModel;
+            var dialogContext = content.ViewModel;
             if (this._metaKeywords != null)
             {
                 if (this._metaKeywords.RegionList != null)
@@ -236,10 +236,10 @@ namespace LandaNix.Seo
                 }
             }
 
-            var dialogResult = ThirdLevelMenuButtonDialog.ShowDialog("", viewModel, new Thickness(20, 20, 20, 10), true, System.Windows.SizeToContent.Manual, 950, 670);
+            var dialogResult = ThirdLevelMenuButtonDialog.ShowDialog("", content, new Thickness(20, 20, 20, 10), true, System.Windows.SizeToContent.Manual, 950, 670);
             if (dialogResult == true)
             {
-                var selectedKeywords = viewModel.Keywords;
+                var selectedKeywords = content.Keywords;
 
                 this.TxtKeywords.Text = string.Join(Environment.NewLine, defaultKeywordList.Concat(selectedKeywords));
 

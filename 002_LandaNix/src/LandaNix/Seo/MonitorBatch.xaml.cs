@@ -17,7 +17,7 @@ using Xceed.Wpf.Toolkit.Core.Utilities;
 namespace LandaNix.Seo
 {
     /// <summary>
-    /// monitorbatch.xaml 的交互逻辑
+    /// MonitorBatch.xaml 的交互逻辑
     /// </summary>
     public partial class MonitorBatch : ScrollViewer
     {
@@ -138,8 +138,8 @@ namespace LandaNix.Seo
         {
             var list = new List<int>();
             var listCheckBox = SeTypeWrapper.Children.OfType<CheckBox>().ToList();
-            var listToken = listCheckBox.Where(p => p.IsChecked == true).ToList();
-            foreach (var item in listToken)
+            var checkedList = listCheckBox.Where(p => p.IsChecked == true).ToList();
+            foreach (var item in checkedList)
             {
                 var index = listCheckBox.IndexOf(item);
                 if (index == 0)

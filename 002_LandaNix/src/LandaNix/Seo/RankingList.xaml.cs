@@ -130,7 +130,7 @@ namespace LandaNix.Seo
             string keyword = this.TxtKeyword.Text?.Trim();
             Task.Factory.StartNew<BaseModel<KeywordRankingListModel>>(() =>
             {
-                return Service.GetKeywordRankingList(TaskId, pageIndex, 10, _viewModel.SearchEngine?.Code??"0", _viewModel.SearchPosition?.Code??"0",keyword);
+                return Service.GetKeywordRankingList(TaskId, pageIndex, Const.DefaultPageSize, _viewModel.SearchEngine?.Code??"0", _viewModel.SearchPosition?.Code??"0",keyword);
             }, CancellationToken.None, TaskCreationOptions.None, CustomTaskScheduler.Current)
            .ContinueWith((t) =>
            {
@@ -164,7 +164,7 @@ namespace LandaNix.Seo
                        }
                        else
                        {
-                           progress = (int)((double)data.KeywordComplete / (double)data.KeywordTotal * 100);
+                           progress = (int)((double)data.KeywordComplete / data.KeywordTotal * 100);
                            _timerEnabled = true;
                        }
                    }

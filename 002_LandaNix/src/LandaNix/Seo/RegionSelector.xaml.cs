@@ -190,10 +190,10 @@ namespace LandaNix.Seo
             InitializeRegionCheckBoxes();
             SyncResult();
 
-            Loaded += KeywordsAddByCategoryDialog_Loaded;
+            Loaded += RegionSelector_Loaded;
         }
 
-        private void KeywordsAddByCategoryDialog_Loaded(object sender, RoutedEventArgs e)
+        private void RegionSelector_Loaded(object sender, RoutedEventArgs e)
         {
         }
 
@@ -536,23 +536,23 @@ namespace LandaNix.Seo
 
         private void CityWrapper_MouseLeave(object sender, MouseEventArgs e)
         {
-            var isDisabled = false;
+            var keepOpen = false;
 
-            var chk = sender as Popup;
-            if (chk != null)
+            var popup = sender as Popup;
+            if (popup != null)
             {
-                var checkBox = chk.PlacementTarget as CheckBox;
+                var checkBox = popup.PlacementTarget as CheckBox;
                 if (checkBox != null)
                 {
                     checkBox.BorderBrush = Brushes.Transparent;
                     if (checkBox.IsMouseOver)
                     {
-                        isDisabled = true;
+                        keepOpen = true;
                     }
                 }
             }
 
-            PopupCity.IsOpen = isDisabled;
+            PopupCity.IsOpen = keepOpen;
         }
 
         private void BtnSelectProvince_Click(object sender, RoutedEventArgs e)
