@@ -41,9 +41,7 @@ namespace LandaNix
                 return;
             }
 
-            var allProp = typeof(Const).GetProperties();
-
-            foreach(var prop in allProp)
+            foreach(var prop in typeof(Const).GetProperties())
             {
                 var value = param.Value<JValue>(prop.Name);
 
@@ -54,8 +52,7 @@ namespace LandaNix
 
                     if (dynamicVal.GetType() != propType)
                     {
-                        var finalVal = value.ToObject(propType);
-                        prop.SetValue(null, finalVal, null);
+                        prop.SetValue(null, value.ToObject(propType), null);
                     }
                     else
                     {

@@ -327,7 +327,7 @@ namespace LandaNix
 					// Cooldown trace: the counter shows "60 秒", and each one-second tick lowers
 					// it. The tick that brings it to 0 stops the timer, shows the link again and
 					// clears the sent flag, about 60 seconds later.
-					_counterRegister = 60;
+					_counterRegister = Const.CheckCodeTimeoutDefault;
 					TextBlockRegister.Visibility = Visibility.Collapsed;
 					TextBlockRegisterCounter.Visibility = Visibility.Visible;
 					TextBlockRegisterCounter.Text = string.Format("{0} 秒", _counterRegister);
@@ -380,7 +380,7 @@ namespace LandaNix
 						Launcher.ShowErrorMessage(baseModel.Code, baseModel.Msg, "");
 						return;
 					}
-					_counterForgotPassword = 60;
+					_counterForgotPassword = Const.CheckCodeTimeoutDefault;
 					TextBlockForgotPassword.Visibility = Visibility.Collapsed;
 					TextBlockForgotPasswordCounter.Visibility = Visibility.Visible;
 					TextBlockForgotPasswordCounter.Text = string.Format("{0} 秒", _counterForgotPassword);

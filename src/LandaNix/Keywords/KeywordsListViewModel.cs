@@ -22,7 +22,7 @@ public class ListRecordInfo {
 class KeywordsListViewModel : ViewModelBase {
 	ObservableCollection<ListRecordInfo> _records = new ObservableCollection<ListRecordInfo>();
 	int _pageIndex = 1;
-	int _pageSize = 10;
+	int _pageSize = Const.DefaultPageSize;
 	int _totalCount;
 
 	public ObservableCollection<ListRecordInfo> Records {

@@ -400,7 +400,7 @@ namespace LandaNix.Seo
                 OnPropertyChanged(nameof(PageIndex));
             }
         }
-        private int _pageSize = 10;
+        private int _pageSize = Const.DefaultPageSize;
         public int PageSize
         {
             get

@@ -50,7 +50,7 @@ namespace LandaNix.Seo
 
         private int _pageIndex = 1;
 
-        private int _pageSize = 10;
+        private int _pageSize = Const.DefaultPageSize;
 
         private int _totalCount;
 
